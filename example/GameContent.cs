@@ -20,7 +20,11 @@ public class GameContent
     public readonly GameObject Model = BuildModel();
     public readonly GameObject Display = new("Bandit2Display");
     public readonly Shader Shader = new() { name = "HGStandard" };
-    public readonly Language Language = new(new() { ["BRARITRA_SKIN_BIGBOSSDEFINITION_NAME"] = "BigBossDefinition" });
+    public readonly Language Language = new(new()
+    {
+        ["BANDIT2_BODY_NAME"] = "Bandit",
+        ["BRARITRA_SKIN_BIGBOSSDEFINITION_NAME"] = "BigBossDefinition",
+    });
 
     public GameContent()
     {

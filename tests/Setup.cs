@@ -1,4 +1,0 @@
-using Xunit;
-
-// The plug-in's state is static, so tests run one at a time
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
