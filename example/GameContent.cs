@@ -9,7 +9,7 @@ namespace VicBoss.Example;
 // of its own, the HGStandard shader in the asset catalog and a language with its own strings. The tests reuse it.
 public class GameContent
 {
-    public const string ShaderKey = "RoR2/Base/Shaders/HGStandard.shader";
+    private const string ShaderKey = "RoR2/Base/Shaders/HGStandard.shader";
     public const string HatPath = "BanditArmature/ROOT/base/stomach/chest/head/hat";
 
     // The Bandit2 meshes are skinned, the weapons are plain renderers
@@ -59,7 +59,7 @@ public class GameContent
         return model;
     }
 
-    public static GameObject AddChild(Transform parent, string name)
+    private static GameObject AddChild(Transform parent, string name)
     {
         var child = new GameObject(name);
         child.transform.SetParent(parent);

@@ -81,8 +81,7 @@ public class SurvivorDef : ScriptableObject
 public class ResourceAvailability
 {
     private Action pending;
-
-    public bool available { get; private set; }
+    private bool available;
 
     public void CallWhenAvailable(Action action)
     {

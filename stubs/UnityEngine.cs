@@ -115,7 +115,6 @@ public sealed class GameObject : Object
     }
 
     public Transform transform => (Transform)components[0];
-    public bool activeSelf => active;
     public bool activeInHierarchy => active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value) => active = value;
