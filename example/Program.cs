@@ -18,16 +18,18 @@ foreach (var info in skin.skinDefParams.rendererInfos)
 {
     Console.WriteLine($"Material {info.defaultMaterial.name}: shader {info.defaultMaterial.shader?.name}");
 }
-Console.WriteLine($"In-game skins: {string.Join(", ", skins.Select(s => s.name))}");
-Console.WriteLine($"Lobby skins: {string.Join(", ", lobbySkins.Select(s => s.name))}");
+Console.WriteLine($"In-game skins: {Names(skins)}");
+Console.WriteLine($"Lobby skins: {Names(lobbySkins)}");
 Console.WriteLine($"{skin.nameToken}: {game.Language.GetLocalizedStringByToken(skin.nameToken)}");
 
 // The game spawns the skin's activation prefab on its model object, the head, and destroys it with the model
 var bodyMesh = game.Model.transform.Find("Bandit2BodyMesh").GetComponent<SkinnedMeshRenderer>();
-void PrintBones(string when) => Console.WriteLine($"Bandit2BodyMesh bones {when}: {string.Join(", ", bodyMesh.bones.Select(b => b.name))}");
+void PrintBones(string when) => Console.WriteLine($"Bandit2BodyMesh bones {when}: {Names(bodyMesh.bones)}");
 PrintBones("before the spawn");
 var activation = skin.skinDefParams.gameObjectActivations[0];
 var bandana = UnityEngine.Object.Instantiate(activation.prefab, activation.gameObject.transform);
 PrintBones("while spawned");
 UnityEngine.Object.Destroy(bandana);
 PrintBones("after the destroy");
+
+static string Names(UnityEngine.Object[] objects) => string.Join(", ", objects.Select(o => o.name));

@@ -64,8 +64,12 @@ public class VicBossTests
     [Fact]
     public void CatalogReady_AppendsInGameSkinWithEveryField()
     {
-        var unlockables = new[] { "Other", "Vic Boss" }.Select(name => ScriptableObject.CreateInstance<UnlockableDef>()).ToArray();
-        unlockables[1].cachedName = "Vic Boss";
+        var unlockables = new[] { "Other", "Vic Boss" }.Select(name =>
+        {
+            var unlockable = ScriptableObject.CreateInstance<UnlockableDef>();
+            unlockable.cachedName = name;
+            return unlockable;
+        }).ToArray();
         var (game, log) = Start(_ => ContentManager.unlockableDefs = unlockables);
 
         var skins = Skins(game.Model);
