@@ -20,25 +20,25 @@ public class InsertBones : MonoBehaviour
     public void Awake()
     {
         var skinTransform = GetComponentInParent<ModelSkinController>().transform;
-        var alteredRoot = skinTransform.transform.Find(afterPath);
+        var afterBone = skinTransform.Find(afterPath);
         foreach (var path in rendererPaths)
         {
             var alteredMeshRenderer = skinTransform.Find(path)?.GetComponent<SkinnedMeshRenderer>();
             if (alteredMeshRenderer)
             {
-                var renderer = alteredMeshRenderer.bones;
+                var bones = alteredMeshRenderer.bones;
                 // A missing afterPath bone makes IndexOf return -1, so 0 here, and that renderer
                 // is left alone. Example: hat at index 4 of 10 bones with 6 new bones gives
                 // insertion at 5; the array grows to 16 and old 5..9 move to 11..15.
-                var insertionPoint = Array.IndexOf(renderer, alteredRoot) + 1;
+                var insertionPoint = Array.IndexOf(bones, afterBone) + 1;
                 if (insertionPoint != 0)
                 {
-                    Array.Resize(ref renderer, renderer.Length + newBones.Count);
+                    Array.Resize(ref bones, bones.Length + newBones.Count);
                     // move everything else down
-                    Array.Copy(renderer, insertionPoint, renderer, insertionPoint + newBones.Count, renderer.Length - newBones.Count - insertionPoint);
+                    Array.Copy(bones, insertionPoint, bones, insertionPoint + newBones.Count, bones.Length - newBones.Count - insertionPoint);
                     // copy the missing gameobjects into the gap
-                    newBones.CopyTo(renderer, insertionPoint);
-                    alteredMeshRenderer.bones = renderer;
+                    newBones.CopyTo(bones, insertionPoint);
+                    alteredMeshRenderer.bones = bones;
                     modifiedRenderers.Add(alteredMeshRenderer);
                 }
             }
