@@ -7,9 +7,7 @@ public class RemoveClone : MonoBehaviour
 {
     public void Awake()
     {
-        var name = base.name;
-        // Expects the name to end in "(Clone)", as Instantiate adds; those 7 characters are cut.
-        var length = name.Length - "(Clone)".Length;
-        base.name = name[..length];
+        // Expects the name to end in "(Clone)", as Instantiate adds; those characters are cut.
+        name = name[..^"(Clone)".Length];
     }
 }
